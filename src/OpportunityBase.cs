@@ -1,0 +1,10 @@
+using PELDEBEX.ServerCluster.Database;
+
+namespace PELDEBEX.ServerCluster.Opportunity
+{
+    /// <summary>
+    /// Each entity's data access comes entirely from EntityDao; nothing is added here.
+    /// </summary>
+    public class CurrencyBase : EntityDao<Currency> { }
+    public class QuoteBase : EntityDao<Quote> { }
+}

@@ -1,0 +1,63 @@
+using System;
+
+using System.Data.SqlClient;
+
+using PELDEBEX.ServerCluster.Database;
+
+namespace PELDEBEX.ServerCluster.Opportunity
+{
+    public class OpportunityPropertyOps
+    {
+        /// <summary>
+        /// True when any non-removed opportunity still references this stage or type. An unknown id
+        /// yields false.
+        /// </summary>
+        public static bool IsInUse(Access access, Guid propertyId)
+        {
+            OpportunityProperty opp = EntityDao<OpportunityProperty>.Read(access, propertyId);
+            if (opp == null)
+                return false;
+
+            // Only Stage and Type properties have a usage query.
+            string qry = string.Empty;
+            if (opp.PropertyType == OpportunityPropertyType.Stage)
+            {
+                qry = Queries.OpportunityProperty.ListAllOpportunitiesWithStage;
+            }
+            else if (opp.PropertyType == OpportunityPropertyType.Type)
+            {
+                qry = Queries.OpportunityProperty.ListAllOpportunitiesWithType;
+            }
+            Parameters param = new Parameters();
+            param.Add("@propertyId", propertyId);
+
+            // The count query returns one scalar, so any value above zero means in use.
+            return EntityDao.Load<Int32>(access, qry, param, 30) > 0;
+        }
+
+        /// <summary>
+        /// An unknown id yields false rather than an error, so callers cannot tell "missing" from
+        /// "not won".
+        /// </summary>
+        public static bool IsClosedWon(Access access, Guid propertyId)
+        {
+            OpportunityProperty opp = EntityDao<OpportunityProperty>.Read(access, propertyId);
+            if (opp == null)
+                return false;
+
+            return opp.IsCompletedWon;
+        }
+
+        /// <summary>
+        /// As with IsClosedWon, a missing property reads as not lost.
+        /// </summary>
+        public static bool IsClosedLost(Access access, Guid propertyId)
+        {
+            OpportunityProperty opp = EntityDao<OpportunityProperty>.Read(access, propertyId);
+            if (opp == null)
+                return false;
+
+            return opp.IsCompletedLost;
+        }
+    }
+}
