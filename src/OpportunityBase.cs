@@ -1,3 +1,5 @@
+using System.Data.SqlClient;
+
 using PELDEBEX.ServerCluster.Database;
 
 namespace PELDEBEX.ServerCluster.Opportunity
@@ -7,4 +9,11 @@ namespace PELDEBEX.ServerCluster.Opportunity
     /// </summary>
     public class CurrencyBase : EntityDao<Currency> { }
     public class QuoteBase : EntityDao<Quote> { }
+
+    /// <summary>
+    /// Entity DAO for opportunities; all behaviour comes from EntityDao.
+    /// </summary>
+    public class OpportunityBase : EntityDao<Item.Opportunity>
+    {
+    }
 }

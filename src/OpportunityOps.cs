@@ -5,7 +5,7 @@ using PELDEBEX.ServerCluster.Common;
 using PELDEBEX.ServerCluster.Database;
 using PELDEBEX.ServerCluster.ItemRelation;
 using PELDEBEX.Library.CommonLibrary;
-using Queries = PELDEBEX.ServerCluster.Database.Queries;
+using Queries = PELDEBEX.ServerCluster.Opportunity.Queries;
 
 namespace PELDEBEX.ServerCluster.Opportunity
 {
