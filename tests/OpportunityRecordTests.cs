@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using PELDEBEX.ServerCluster.Common;
 using Xunit;
@@ -20,6 +21,13 @@ namespace PELDEBEX.ServerCluster.Opportunity.Tests
             var deleted = OpportunityOps.Read(Access, id);
             Assert.True(deleted.IsRemoved);
             Assert.Equal(DBIndexUpdateMethod.DeleteEvent, deleted.IndexUpdate);
+        }
+
+        [Fact]
+        public void ReadOfAnUnknownIdGivesNull()
+        {
+            Add("Deal");
+            Assert.Null(OpportunityOps.Read(Access, Guid.NewGuid()));
         }
     }
 }
