@@ -44,7 +44,7 @@ namespace Stubs
         /// <summary>
         /// Splits a batch into its statements, which T-SQL needs no ";" between, and rewrites each.
         /// </summary>
-        public static string Translate(string sql)
+        private static string Translate(string sql)
         {
             var statements = new List<string>();
             var depth = 0;

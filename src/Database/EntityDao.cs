@@ -44,8 +44,11 @@ namespace PELDEBEX.ServerCluster.Database
             using (var command = access.CreateCommand(sql, parameters, timeout))
             using (var reader = command.ExecuteReader())
             {
+                var columns = Enumerable.Range(0, reader.FieldCount)
+                    .Select(i => Properties(typeof(T)).FirstOrDefault(p => string.Equals("CV" + p.Name, reader.GetName(i), StringComparison.OrdinalIgnoreCase)))
+                    .ToArray();
                 while (list.Count < top && reader.Read())
-                    list.Add(simple ? (T)ToType(reader.GetValue(0), typeof(T)) : ToEntity<T>(reader));
+                    list.Add(simple ? (T)ToType(reader.GetValue(0), typeof(T)) : ToEntity<T>(reader, columns));
             }
             return list;
         }
@@ -55,15 +58,16 @@ namespace PELDEBEX.ServerCluster.Database
             return type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
         }
 
-        private static T ToEntity<T>(IDataRecord record)
+        /// <summary>
+        /// The record as a new T; columns holds the property of each column, or null to skip it.
+        /// </summary>
+        private static T ToEntity<T>(IDataRecord record, PropertyInfo[] columns)
         {
             var entity = Activator.CreateInstance<T>();
-            for (var i = 0; i < record.FieldCount; i++)
+            for (var i = 0; i < columns.Length; i++)
             {
-                var column = record.GetName(i);
-                var property = Properties(typeof(T)).FirstOrDefault(p => string.Equals("CV" + p.Name, column, StringComparison.OrdinalIgnoreCase));
-                if (property != null)
-                    property.SetValue(entity, ToType(record.GetValue(i), property.PropertyType));
+                if (columns[i] != null)
+                    columns[i].SetValue(entity, ToType(record.GetValue(i), columns[i].PropertyType));
             }
             return entity;
         }
