@@ -298,9 +298,8 @@ namespace PELDEBEX.ServerCluster.Opportunity
             if (stages.Any())
                 stagesIn = string.Format("Opportunity.CVstage IN ({0})", string.Join(", ", stages.Select(x => string.Format("'{0}'", x)).ToArray()));
 
-            // This matches any assignee row for the user without checking CVisRemoved. It differs
-            // from the users filter elsewhere, which requires CVisRemoved = 0.
-            var usersIn = string.Format("(OpportunityAssignee.CVuserId = '{0}')", userId);
+            // As in the users filter elsewhere, removed assignee rows do not count.
+            var usersIn = string.Format("(OpportunityAssignee.CVisRemoved = 0 AND OpportunityAssignee.CVuserId = '{0}')", userId);
 
             var query = string.Format(@"
                 SELECT DISTINCT Opportunity.*
@@ -372,7 +371,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
 				    ) 
 					and O.CVid not in 
 					(
-					select CVopportunityId from OpportunityAssignee where OpportunityAssignee.CVuserId = @userId
+					select CVopportunityId from OpportunityAssignee where OpportunityAssignee.CVuserId = @userId and OpportunityAssignee.CVisRemoved = 0
 					)
 
                     DROP TABLE #OppItem
@@ -557,8 +556,8 @@ SELECT distinct Opportunity.CVid
 
         /// <summary>
         /// This sums sale amounts per type for stages that are neither won nor lost, meaning open
-        /// opportunities. Duplicate type names make Add throw, unlike ReadTotalSalesByType, which
-        /// merges them.
+        /// opportunities. As in ReadTotalSalesByType, types with the same name are added into one
+        /// entry.
         /// </summary>
         public static IDictionary<string, double> ReadTotalOppsByType(Access access, IList<Guid> users, DateRange range)
         {
@@ -578,7 +577,10 @@ SELECT distinct Opportunity.CVid
                     totalOpporunitiesType = ReadOpportunityTotalQuery(access, null, oppIds, openOpporunityPropertyIds, users);
                 else
                     totalOpporunitiesType = ReadOpportunityTotalByDateQuery(access, null, oppIds, openOpporunityPropertyIds, users, range);
-                totalOppsByType.Add(opportunityProperty.Name, totalOpporunitiesType);
+                if (!totalOppsByType.ContainsKey(opportunityProperty.Name))
+                    totalOppsByType.Add(opportunityProperty.Name, totalOpporunitiesType);
+                else
+                    totalOppsByType[opportunityProperty.Name] = totalOppsByType[opportunityProperty.Name] + totalOpporunitiesType;
             }
             return totalOppsByType;
         }

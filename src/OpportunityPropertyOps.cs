@@ -9,8 +9,8 @@ namespace PELDEBEX.ServerCluster.Opportunity
     public class OpportunityPropertyOps
     {
         /// <summary>
-        /// True when any non-removed opportunity still references this stage or type. An unknown id
-        /// yields false.
+        /// True when any non-removed opportunity still references this stage or type. An unknown id,
+        /// or a property of another kind, yields false.
         /// </summary>
         public static bool IsInUse(Access access, Guid propertyId)
         {
@@ -18,7 +18,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
             if (opp == null)
                 return false;
 
-            // Only Stage and Type properties have a usage query.
+            // Only Stage and Type properties have a usage query; no opportunity uses any other kind.
             string qry = string.Empty;
             if (opp.PropertyType == OpportunityPropertyType.Stage)
             {
@@ -27,6 +27,10 @@ namespace PELDEBEX.ServerCluster.Opportunity
             else if (opp.PropertyType == OpportunityPropertyType.Type)
             {
                 qry = Queries.OpportunityProperty.ListAllOpportunitiesWithType;
+            }
+            else
+            {
+                return false;
             }
             Parameters param = new Parameters();
             param.Add("@propertyId", propertyId);

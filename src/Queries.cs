@@ -244,7 +244,7 @@ where cvid in
 				    ) 
 					and O.CVid not in 
 					(
-					select CVopportunityId from OpportunityAssignee where OpportunityAssignee.CVuserId = @userId
+					select CVopportunityId from OpportunityAssignee where OpportunityAssignee.CVuserId = @userId and OpportunityAssignee.CVisRemoved = 0
 					)
 
                     DROP TABLE #OppItem

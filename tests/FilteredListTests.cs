@@ -111,6 +111,10 @@ namespace PELDEBEX.ServerCluster.Opportunity.Tests
             var assigned = Add("Assigned");
             OpportunityOps.AssignToUser(Access, assigned, me);
             Relate(contact, assigned);
+            var unassigned = Add("Unassigned");
+            OpportunityOps.AssignToUser(Access, unassigned, me);
+            OpportunityOps.ClearAssignees(Access, unassigned);
+            Relate(contact, unassigned);
             Relate(contact, Add("Shared"));
             Add("Not shared");
             var share = new Parameters();
@@ -122,7 +126,7 @@ namespace PELDEBEX.ServerCluster.Opportunity.Tests
 
             Assert.Equal(new[] { "Mine" }, Names(OpportunityOps.ReadAllFilteredCreatedByMeQuery(Access, null, None, None, me, DateTime.MinValue)));
             Assert.Equal(new[] { "Assigned" }, Names(OpportunityOps.ReadAllFilteredAssignedToMeQuery(Access, null, None, None, me, DateTime.MinValue)));
-            Assert.Equal(new[] { "Shared" }, Names(OpportunityOps.ReadAllFilteredSharedToMeQuery(Access, null, None, None, me, DateTime.MinValue)));
+            Assert.Equal(new[] { "Shared", "Unassigned" }, Names(OpportunityOps.ReadAllFilteredSharedToMeQuery(Access, null, None, None, me, DateTime.MinValue)));
         }
 
         [Fact]

@@ -59,6 +59,7 @@ namespace PELDEBEX.ServerCluster.Opportunity.Tests
         {
             var service = AddProperty("Service", OpportunityPropertyType.Type);
             AddProperty("Product", OpportunityPropertyType.Type);
+            OpportunityPropertyBase.Delete(Access, AddProperty("Service", OpportunityPropertyType.Type));
             Add("Won service", 300, won, service, currency: currency);
             Add("Open service", 30, open, service, currency: currency);
             Add("Lost service", 3, lost, service, currency: currency);
