@@ -16,7 +16,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
 
             // Any matching opportunity counts as use, so a currency is removable only when this
             // count is zero.
-            return EntityDao.Load<int>(access, Sql, parms, 30) > 0;
+            return EntityDao.Load<int>(access, Sql, parms, ConnectionTimeout.DefaultTimeout) > 0;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
             param.Add("@propertyId", propertyId);
 
             // The count query returns one scalar, so any value above zero means in use.
-            return EntityDao.Load<Int32>(access, qry, param, 30) > 0;
+            return EntityDao.Load<Int32>(access, qry, param, ConnectionTimeout.DefaultTimeout) > 0;
         }
 
         /// <summary>

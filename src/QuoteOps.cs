@@ -10,13 +10,13 @@ namespace PELDEBEX.ServerCluster.Opportunity
     public class QuoteOps
     {
         /// <summary>
-        /// Returns every non-removed quote of the opportunity. The final argument passed is 120.
+        /// Returns every non-removed quote of the opportunity.
         /// </summary>
         public static IList<Quote> LoadAllByOpportunityId(Access access, Guid oppId)
         {
             Parameters param = new Parameters();
             param.Add("@Id", oppId);
-            return EntityDao<Quote>.LoadAll(access, Queries.Quote.LoadAllQuotesByOppId, param, 120);
+            return EntityDao<Quote>.LoadAll(access, Queries.Quote.LoadAllQuotesByOppId, param, ConnectionTimeout.LongTimeout);
         }
     }
 }
