@@ -438,21 +438,21 @@ namespace PELDEBEX.ServerCluster.Opportunity
         public static IDictionary<string, double> ReadTotalOpportunitiesByStage(Access access, IList<Guid> users, DateRange range)
         {
             IDictionary<string, double> totalOpportunitiesByStage = new Dictionary<string, double>();
-            var opportunities = EntityDao<OpportunityProperty>.LoadAll(access, ConnectionTimeout.LongTimeout).OrderBy(x => x.Order);
-            foreach (var opportunity in opportunities)
+            var opportunityProperties = EntityDao<OpportunityProperty>.LoadAll(access, ConnectionTimeout.LongTimeout).OrderBy(x => x.Order);
+            foreach (var opportunityProperty in opportunityProperties)
             {
-                if (opportunity.PropertyType != OpportunityPropertyType.Stage || opportunity.IsRemoved ||opportunity.IsCompletedLost)
+                if (opportunityProperty.PropertyType != OpportunityPropertyType.Stage || opportunityProperty.IsRemoved ||opportunityProperty.IsCompletedLost)
                     continue;
-                var oppIds = new List<Guid>();
-                oppIds.Add(opportunity.Id);
+                var stageIds = new List<Guid>();
+                stageIds.Add(opportunityProperty.Id);
                 double totalOpporunitiesStage=0;
                 // A range starting on the SQL minimum date is treated as "all time", so the
                 // undated total query is used instead.
                 if (range.Start.Date== Constants.SqlMinimumDateTime.Date)
-                    totalOpporunitiesStage = ReadOpportunityTotalQuery(access, null, new List<Guid>(), oppIds, users);
+                    totalOpporunitiesStage = ReadOpportunityTotalQuery(access, null, new List<Guid>(), stageIds, users);
                 else
-                    totalOpporunitiesStage = ReadOpportunityTotalByDateQuery(access, null, new List<Guid>(), oppIds, users, range);
-                totalOpportunitiesByStage.Add(opportunity.Name, totalOpporunitiesStage);
+                    totalOpporunitiesStage = ReadOpportunityTotalByDateQuery(access, null, new List<Guid>(), stageIds, users, range);
+                totalOpportunitiesByStage.Add(opportunityProperty.Name, totalOpporunitiesStage);
             }
             return totalOpportunitiesByStage;
         }
@@ -531,14 +531,14 @@ SELECT distinct Opportunity.CVid
             {
                 if (opportunityProperty.PropertyType != OpportunityPropertyType.Type)
                     continue;
-                var oppIds = new List<Guid>();
-                oppIds.Add(opportunityProperty.Id);
+                var typeIds = new List<Guid>();
+                typeIds.Add(opportunityProperty.Id);
 
                 double totalOpporunitiesType = 0;
                 if (range.Start.Date == Constants.SqlMinimumDateTime.Date)
-                    totalOpporunitiesType = ReadOpportunityTotalQuery(access, null, oppIds, wonOpporunityPropertyIds, users);
+                    totalOpporunitiesType = ReadOpportunityTotalQuery(access, null, typeIds, wonOpporunityPropertyIds, users);
                 else
-                    totalOpporunitiesType = ReadOpportunityTotalByDateQuery(access, null, oppIds, wonOpporunityPropertyIds, users, range);
+                    totalOpporunitiesType = ReadOpportunityTotalByDateQuery(access, null, typeIds, wonOpporunityPropertyIds, users, range);
 
                 
                 if (!totalSalesByType.ContainsKey(opportunityProperty.Name))
@@ -569,14 +569,14 @@ SELECT distinct Opportunity.CVid
             {
                 if (opportunityProperty.PropertyType != OpportunityPropertyType.Type)
                     continue;
-                var oppIds = new List<Guid>();
-                oppIds.Add(opportunityProperty.Id);
+                var typeIds = new List<Guid>();
+                typeIds.Add(opportunityProperty.Id);
 
                 double totalOpporunitiesType = 0;
                 if (range.Start.Date == Constants.SqlMinimumDateTime.Date)
-                    totalOpporunitiesType = ReadOpportunityTotalQuery(access, null, oppIds, openOpporunityPropertyIds, users);
+                    totalOpporunitiesType = ReadOpportunityTotalQuery(access, null, typeIds, openOpporunityPropertyIds, users);
                 else
-                    totalOpporunitiesType = ReadOpportunityTotalByDateQuery(access, null, oppIds, openOpporunityPropertyIds, users, range);
+                    totalOpporunitiesType = ReadOpportunityTotalByDateQuery(access, null, typeIds, openOpporunityPropertyIds, users, range);
                 if (!totalOppsByType.ContainsKey(opportunityProperty.Name))
                     totalOppsByType.Add(opportunityProperty.Name, totalOpporunitiesType);
                 else

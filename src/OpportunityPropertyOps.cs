@@ -14,17 +14,17 @@ namespace PELDEBEX.ServerCluster.Opportunity
         /// </summary>
         public static bool IsInUse(Access access, Guid propertyId)
         {
-            OpportunityProperty opp = EntityDao<OpportunityProperty>.Read(access, propertyId);
-            if (opp == null)
+            OpportunityProperty property = EntityDao<OpportunityProperty>.Read(access, propertyId);
+            if (property == null)
                 return false;
 
             // Only Stage and Type properties have a usage query; no opportunity uses any other kind.
             string qry = string.Empty;
-            if (opp.PropertyType == OpportunityPropertyType.Stage)
+            if (property.PropertyType == OpportunityPropertyType.Stage)
             {
                 qry = Queries.OpportunityProperty.ListAllOpportunitiesWithStage;
             }
-            else if (opp.PropertyType == OpportunityPropertyType.Type)
+            else if (property.PropertyType == OpportunityPropertyType.Type)
             {
                 qry = Queries.OpportunityProperty.ListAllOpportunitiesWithType;
             }
@@ -45,11 +45,11 @@ namespace PELDEBEX.ServerCluster.Opportunity
         /// </summary>
         public static bool IsClosedWon(Access access, Guid propertyId)
         {
-            OpportunityProperty opp = EntityDao<OpportunityProperty>.Read(access, propertyId);
-            if (opp == null)
+            OpportunityProperty property = EntityDao<OpportunityProperty>.Read(access, propertyId);
+            if (property == null)
                 return false;
 
-            return opp.IsCompletedWon;
+            return property.IsCompletedWon;
         }
 
         /// <summary>
@@ -57,11 +57,11 @@ namespace PELDEBEX.ServerCluster.Opportunity
         /// </summary>
         public static bool IsClosedLost(Access access, Guid propertyId)
         {
-            OpportunityProperty opp = EntityDao<OpportunityProperty>.Read(access, propertyId);
-            if (opp == null)
+            OpportunityProperty property = EntityDao<OpportunityProperty>.Read(access, propertyId);
+            if (property == null)
                 return false;
 
-            return opp.IsCompletedLost;
+            return property.IsCompletedLost;
         }
     }
 }
