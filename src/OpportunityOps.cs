@@ -14,8 +14,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
         #region Read
         public static Item.Opportunity Read(Access access, Guid oppId)
         {
-            var opp = EntityDao<Item.Opportunity>.Read(access, oppId);
-            return opp;
+            return EntityDao<Item.Opportunity>.Read(access, oppId);
         }
         #endregion
 
@@ -27,9 +26,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
             // it.
             SetIndexUpdateMethod(opp, default(DBIndexUpdateMethod));
             
-            var retVal = EntityDao<Item.Opportunity>.Insert(access, opp);
-
-            return retVal;
+            return EntityDao<Item.Opportunity>.Insert(access, opp);
         }
         #endregion
 
@@ -143,8 +140,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
             prms.Add("@modified", modifiedAfter);
 
 
-            var opportunities = EntityDao<Item.Opportunity>.LoadAll(access, query, prms, ConnectionTimeout.LongTimeout);
-            return opportunities;
+            return EntityDao<Item.Opportunity>.LoadAll(access, query, prms, ConnectionTimeout.LongTimeout);
 
         }
 
@@ -211,8 +207,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
             prms.Add("@entityType", entity.EntityType.ToString());
             prms.Add("@entityId", entity.Id);
          
-            var opportunities = EntityDao<Item.Opportunity>.LoadAll(access, latestNumber, query, prms, ConnectionTimeout.LongTimeout);
-            return opportunities;
+            return EntityDao<Item.Opportunity>.LoadAll(access, latestNumber, query, prms, ConnectionTimeout.LongTimeout);
 
         }
 
@@ -246,9 +241,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
             var param = new Parameters();
             param.Add("@modified", modifiedAfter);
 
-            var opps = EntityDao<Item.Opportunity>.LoadAll(access, query, param, ConnectionTimeout.LongTimeout);
-
-            return opps;
+            return EntityDao<Item.Opportunity>.LoadAll(access, query, param, ConnectionTimeout.LongTimeout);
         }
 
 
@@ -279,9 +272,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
             var param = new Parameters();
             param.Add("@modified", modifiedAfter);
 
-            var opps = EntityDao<Item.Opportunity>.LoadAll(access, query, param, ConnectionTimeout.LongTimeout);
-
-            return opps;
+            return EntityDao<Item.Opportunity>.LoadAll(access, query, param, ConnectionTimeout.LongTimeout);
         }
 
 
@@ -311,9 +302,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
             var param = new Parameters();
             param.Add("@modified", modifiedAfter);
 
-            var opps = EntityDao<Item.Opportunity>.LoadAll(access, query, param, ConnectionTimeout.LongTimeout);
-
-            return opps;
+            return EntityDao<Item.Opportunity>.LoadAll(access, query, param, ConnectionTimeout.LongTimeout);
         }
 
 
@@ -381,9 +370,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
             param.Add("@modified", modifiedAfter);
             param.Add("@userId", userId);
 
-            var opps = EntityDao<Item.Opportunity>.LoadAll(access, query, param, ConnectionTimeout.LongTimeout);
-
-            return opps;
+            return EntityDao<Item.Opportunity>.LoadAll(access, query, param, ConnectionTimeout.LongTimeout);
         }
         /// <summary>
         /// This overload returns opportunities whose expiry date is earlier than now plus
@@ -423,8 +410,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
             // Any expiry date that is not after the SQL minimum date is excluded. This keeps out
             // rows whose expiry date holds that minimum value.
             prms.Add("@minDate", Constants.SqlMinimumDateTime);
-            var opportunities = EntityDao<Item.Opportunity>.LoadAll(access, query, prms, ConnectionTimeout.LongTimeout);
-            return opportunities;
+            return EntityDao<Item.Opportunity>.LoadAll(access, query, prms, ConnectionTimeout.LongTimeout);
 
         }
         #endregion
@@ -510,8 +496,7 @@ SELECT distinct Opportunity.CVid
             var prms = new Parameters();
             prms.Add("@startDate", startDate);
             prms.Add("@endDate", endDate);
-            var total = EntityDao.Load<double>(access, query, prms, ConnectionTimeout.DefaultTimeout);
-            return total;
+            return EntityDao.Load<double>(access, query, prms, ConnectionTimeout.DefaultTimeout);
         }
         #endregion
 
@@ -625,8 +610,7 @@ where cvid in
             var prms = new Parameters();
             prms.Add("@startDate", startDate);
             prms.Add("@endDate", endDate);
-            var total = EntityDao.Load<double>(access, query, prms, ConnectionTimeout.DefaultTimeout); ;
-            return total;
+            return EntityDao.Load<double>(access, query, prms, ConnectionTimeout.DefaultTimeout);
         }
 
         /// <summary>
@@ -662,8 +646,7 @@ where cvid in
 )
                 ", typesIn, stagesIn, oppClassificationIn, usersIn);
             // The SQL SUM of no rows is NULL. How that becomes a double depends on EntityDao.Load.
-            var total = EntityDao.Load<double>(access, query, null, ConnectionTimeout.DefaultTimeout);
-            return total;
+            return EntityDao.Load<double>(access, query, null, ConnectionTimeout.DefaultTimeout);
         }
         #endregion
      
@@ -697,9 +680,7 @@ where cvid in
         {
             var queryParameters = new Parameters();
             queryParameters.Add("@Id", id);
-            var list = EntityDao.LoadAll<Guid>(access, "SELECT CVuserId FROM OpportunityAssignee WHERE CVopportunityId = @Id AND CVisRemoved=0", queryParameters, ConnectionTimeout.LongTimeout);
-
-            return list;
+            return EntityDao.LoadAll<Guid>(access, "SELECT CVuserId FROM OpportunityAssignee WHERE CVopportunityId = @Id AND CVisRemoved=0", queryParameters, ConnectionTimeout.LongTimeout);
         }
 
         /// <summary>
