@@ -19,7 +19,7 @@ namespace PELDEBEX.ServerCluster.Opportunity
                 return false;
 
             // Only Stage and Type properties have a usage query; no opportunity uses any other kind.
-            string qry = string.Empty;
+            string qry;
             if (property.PropertyType == OpportunityPropertyType.Stage)
             {
                 qry = Queries.OpportunityProperty.ListAllOpportunitiesWithStage;
